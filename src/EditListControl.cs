@@ -111,11 +111,11 @@ namespace LCServer.Control
                     for (int col = minCol; col <= maxCol; col++)
                     {
                         // Convert.ToString turns a null value into an empty string, so empty cells
-                        // still keep their tab.
-                        str = str + Convert.ToString(dgv.Rows[row].Cells[col].Value) + "\t";
+                        // still keep their field.
+                        str = str + Convert.ToString(dgv.Rows[row].Cells[col].Value) + (col < maxCol ? "\t" : "");
                     }
-                    // Every cell is followed by a tab and every row by a newline. A 2×2 block
-                    // gives "a\tb\t\nc\td\t\n".
+                    // Cells are joined by tabs and every row ends in a newline. A 2×2 block
+                    // gives "a\tb\nc\td\n".
                     str += "\n";
                 }
                 str = str.TrimEnd('\t');

@@ -66,14 +66,14 @@ namespace LCServer.Control
                     if (col < Dgv.ColumnCount - 1) col++;
                     else
                     {
-                        col = 0;
+                        col = Dgv.Columns.Cast<DataGridViewColumn>().First(c => c.Visible).Index;
                         if (row < count) row++;
                     }
-                    // A hidden column counts as the end of the row, so Enter jumps to column 0 of
-                    // the next row.
+                    // A hidden column counts as the end of the row, so Enter jumps to the first
+                    // visible column of the next row.
                     if (!Dgv.Columns[col].Visible)
                     {
-                        col = 0;
+                        col = Dgv.Columns.Cast<DataGridViewColumn>().First(c => c.Visible).Index;
                         if (row < count) row++;
                     }
                     Dgv.CurrentCell = Dgv[col, row];
@@ -88,7 +88,9 @@ namespace LCServer.Control
                 return;
             if (dgv.SelectedCells.Count.Equals(1))
             {
-                Clipboard.SetText(dgv.CurrentCell.Value.ToString());
+                // SetText rejects empty text, so an empty cell empties the clipboard.
+                string text = Convert.ToString(dgv.CurrentCell.Value);
+                if (text.Length > 0) Clipboard.SetText(text); else Clipboard.Clear();
             }
             else
             {

@@ -76,6 +76,12 @@ public class EditListControlTests : IDisposable
         item.BeginEdit(true);
         Press(form.ItemList, Keys.Enter);
         Assert.Equal(new Point(0, 1), item.CurrentCellAddress);
+        // With column 0 hidden, Enter in the last column goes to the next row's first visible column.
+        item.Columns["ID"].Visible = true;
+        item.Columns["GoodsName"].Visible = false;
+        item.CurrentCell = item["ID", 0];
+        Press(form.ItemList, Keys.Enter);
+        Assert.Equal(new Point(1, 1), item.CurrentCellAddress);
     }
 
     [Fact]
@@ -90,6 +96,9 @@ public class EditListControlTests : IDisposable
         cold[1, 0].Selected = true;
         Press(form.ColdList, Keys.Control | Keys.C);
         Assert.Equal("160", Clipboard.GetText());
+        cold[1, 0].Value = DBNull.Value;
+        Press(form.ColdList, Keys.Control | Keys.C);
+        Assert.Equal("", Clipboard.GetText());
         // Two corners selected: the two cells between them come along, the empty one as an empty field.
         cold[1, 0].Value = "";
         cold.ClearSelection();
